@@ -78,12 +78,8 @@ namespace UnityEngine
 
         public Transform transform { get; }
 
-        public bool activeInHierarchy { get; private set; } = true;
-
-        public void SetActive(bool value)
-        {
-            activeInHierarchy = value;
-        }
+        /// <summary>Nothing here deactivates an object.</summary>
+        public bool activeInHierarchy { get; } = true;
 
         public T AddComponent<T>() where T : Component
         {
