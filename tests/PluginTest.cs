@@ -22,10 +22,11 @@ namespace Tests
         protected Session Game;
         private readonly string _home = Directory.GetCurrentDirectory();
         private readonly TextWriter _console = Console.Out;
+        private readonly string _dir = Directory.CreateTempSubdirectory("thirdperson").FullName;
 
         protected PluginTest()
         {
-            Directory.SetCurrentDirectory(Directory.CreateTempSubdirectory("thirdperson").FullName);
+            Directory.SetCurrentDirectory(_dir);
             Console.SetOut(Log);
         }
 
@@ -64,6 +65,7 @@ namespace Tests
             Game?.Dispose();
             Console.SetOut(_console);
             Directory.SetCurrentDirectory(_home);
+            Directory.Delete(_dir, true);
         }
     }
 }
