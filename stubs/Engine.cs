@@ -8,6 +8,7 @@ using System.Linq;
 using System.Reflection;
 using BepInEx;
 using BepInEx.Bootstrap;
+using BepInEx.Configuration;
 using UnityEngine;
 using Object = UnityEngine.Object;
 
@@ -77,6 +78,12 @@ namespace Stubs
                 Player.Stat.currentPetStat.Add(damage.Monster);
             }
             Monsters.Add(damage);
+        }
+
+        /// <summary>The names of the monsters whose marker shows, joined by commas.</summary>
+        public string Marked
+        {
+            get { return string.Join(",", Monsters.Where(m => m.Monster.markerShown).Select(m => m.name)); }
         }
 
         /// <summary>Sets the bool field of that name on whichever part of the player has it.</summary>
@@ -182,8 +189,8 @@ namespace Stubs
             Transform cam = World.Camera.transform;
             Transform player = World.Player.transform;
             DepthOfFieldEffect dof = World.CameraManager.depthOfField;
-            float distance = Number(_plugins[0].Config.Entries.First(e => e.Key == "Distance").Text);
-            string marked = string.Join(",", World.Monsters.Where(m => m.Monster.markerShown).Select(m => m.name));
+            float distance = ((ConfigEntry<float>)_plugins[0].Config.Entries.First(e => e.Key == "Distance")).Value;
+            string marked = World.Marked;
             return string.Format(CultureInfo.InvariantCulture,
                 "frame {0}: camera {1} yaw {2:0.#} pitch {3:0.#} fov {4:0.#} | distance {5:0.##} | minimap {6:0.#} | player {7} yaw {8:0.#} | marked {9} | dof {10} {11:0.###} {12:0.###} {13:0.###}",
                 _frame, Point(cam.position), Angle(cam.eulerAngles.y), Angle(cam.eulerAngles.x), World.Camera.fieldOfView,

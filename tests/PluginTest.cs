@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Linq;
 using ReLegendThirdPerson;
 using Stubs;
 using UnityEngine;
@@ -45,7 +44,7 @@ namespace Tests
 
         protected Transform Camera => Game.World.Camera.transform;
 
-        protected string Marked => string.Join(",", Game.World.Monsters.Where(m => m.Monster.markerShown).Select(m => m.name));
+        protected string Marked => Game.World.Marked;
 
         /// <summary>From -180 to 180.</summary>
         protected static float Signed(float degrees)
