@@ -40,7 +40,8 @@ namespace ReLegendThirdPerson
                     return;
                 }
 
-                if (dof.enabled != wanted)
+                // Off leaves the scene's effect alone unless this mod turned it on.
+                if (dof.enabled != wanted && (wanted || _lastEnabled))
                 {
                     dof.enabled = wanted;
                     _lastEnabled = wanted;

@@ -54,11 +54,20 @@ namespace Tests
         [Fact]
         public void ManualFocusAndSwitchingOff()
         {
-            Load("[DepthOfField]\nEnabled = true\nAutoFocusPlayer = false\nFocalLength = 7").Run("wheel:1");
+            // A scene whose own effect is off: the mod turns it on, and off again when switched off.
+            Load("[DepthOfField]\nEnabled = true\nAutoFocusPlayer = false\nFocalLength = 7");
+            Game.World.CameraManager.depthOfField.enabled = false;
+            Game.Run("wheel:1");
+            Assert.True(Game.World.CameraManager.depthOfField.enabled);
             Assert.Equal(7f, Game.World.CameraManager.depthOfField.focalLength, 3);
 
-            Load("[DepthOfField]\nEnabled = false").Run("");
+            Plugin.DofEnabled.Value = false;
+            Game.Run("");
             Assert.False(Game.World.CameraManager.depthOfField.enabled);
+
+            // Off from the start leaves the scene's own effect as it is.
+            Load("[DepthOfField]\nEnabled = false").Run("");
+            Assert.True(Game.World.CameraManager.depthOfField.enabled);
         }
     }
 
