@@ -51,12 +51,12 @@ namespace ReLegendThirdPerson
 
         private static void Apply(MovementPlayer move)
         {
-            Vector3 move2 = move._moveDirection;
+            Vector3 direction = move._moveDirection;
             // Flatten to the ground plane so vertical input never tilts the body.
-            move2.y = 0f;
+            direction.y = 0f;
             // A squared length of 0.0001 is a length of 0.01. Below that, the direction is too
             // small to give a usable LookRotation.
-            if (move2.sqrMagnitude < 0.0001f)
+            if (direction.sqrMagnitude < 0.0001f)
             {
                 return; // Standing still: leave the body where the last keypress put it.
             }
@@ -73,7 +73,7 @@ namespace ReLegendThirdPerson
 
             Transform body = hero.transform;
 
-            Quaternion desired = Quaternion.LookRotation(move2.normalized);
+            Quaternion desired = Quaternion.LookRotation(direction.normalized);
             // Floored at 1 degree per second so a zero or negative setting still turns. At 720 and
             // 60 fps, each frame turns at most 12 degrees.
             float maxStep = Mathf.Max(1f, Plugin.FacingTurnSpeed.Value) * Time.deltaTime;
